@@ -12,7 +12,6 @@ internal static class Program
     [STAThread]
     private static void Main()
     {
-        Application.EnableVisualStyles();
         Installation installation=new Installation(new RegistryCursorStore(),Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData,Environment.SpecialFolderOption.Create),"GuangBiaoMiao"));
         Form form=new Form{Text="光标方案安装器",Width=260,Height=110};
         Button install=new Button{Text="安装",Left=20,Top=20},restore=new Button{Text="恢复",Left=130,Top=20};
@@ -21,7 +20,7 @@ internal static class Program
                 string message=action();
                 if(message!=null)MessageBox.Show(message,form.Text);
             }
-            catch(Exception error){MessageBox.Show(error.Message,form.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);}
+            catch(Exception error){MessageBox.Show(error.Message,form.Text);}
             restore.Enabled=installation.Available;
         };
         install.Click+=(sender,e)=>run(()=>installation.Install(new Scheme())?"光标方案已安装。":"光标方案已在使用中。");

@@ -31,6 +31,10 @@ internal class RegistryCursorStore:ICursorStore
         if(!SystemParametersInfo(0x57,0,IntPtr.Zero,3))throw new Win32Exception();
     }
     public byte[] Seal(byte[] content)=>ProtectedData.Protect(content,null,DataProtectionScope.CurrentUser);
-    public byte[] Unseal(byte[] content)=>ProtectedData.Unprotect(content,null,DataProtectionScope.CurrentUser);
+    public byte[] Unseal(byte[] content)
+    {
+        try{return ProtectedData.Unprotect(content,null,DataProtectionScope.CurrentUser);}
+        catch(CryptographicException){throw new System.IO.InvalidDataException("备份格式不正确。");}
+    }
 }
 }

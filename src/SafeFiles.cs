@@ -28,7 +28,7 @@ internal static class SafeFiles
     {
         Require(new FileInfo(path).Length<=cap,"文件过大："+path+"。");
         byte[] content=File.ReadAllBytes(path);
-        Require(content.Length<=cap&&(hash==null||Hash(content)==hash),"文件校验未通过："+path+"。");
+        Require(hash==null||Hash(content)==hash,"文件校验未通过："+path+"。");
         return content;
     }
     internal static void Create(string path,byte[] content)

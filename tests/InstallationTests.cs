@@ -85,9 +85,11 @@ public class InstallationTests:IDisposable
     public void DamagedBackupAndCursorFileAreRefused()
     {
         Directory.CreateDirectory(folder);
-        File.WriteAllBytes(Path.Combine(folder,"previous.gbm"),store.Seal(new byte[8]));
         Installation installation=new Installation(store,folder);
-        Assert.Equal("备份格式不正确。",Assert.Throws<InvalidDataException>(()=>installation.Restore()).Message);
+        foreach(byte[] backup in new[]{store.Seal(new byte[8]),new byte[8]}){
+            File.WriteAllBytes(Path.Combine(folder,"previous.gbm"),backup);
+            Assert.Equal("备份格式不正确。",Assert.Throws<InvalidDataException>(()=>installation.Restore()).Message);
+        }
         Item item=new Scheme().Items["Arrow"];
         File.WriteAllBytes(Path.Combine(folder,item.Hash+item.Extension),new byte[1]);
         Assert.Throws<InvalidDataException>(()=>installation.Install(new Scheme()));
