@@ -4,6 +4,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using Microsoft.Win32;
@@ -34,7 +35,7 @@ internal class RegistryCursorStore:ICursorStore
     public byte[] Unseal(byte[] content)
     {
         try{return ProtectedData.Unprotect(content,null,DataProtectionScope.CurrentUser);}
-        catch(CryptographicException){throw new System.IO.InvalidDataException("备份格式不正确。");}
+        catch(CryptographicException){throw new InvalidDataException("备份格式不正确。");}
     }
 }
 }
