@@ -1,7 +1,6 @@
 /*
  * Reads, writes and refreshes named cursor values, and seals and unseals backup bytes.
  */
-using Microsoft.Win32;
 namespace GuangBiaoMiao
 {
 internal interface ICursorStore
